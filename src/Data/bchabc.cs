@@ -17,7 +17,7 @@ namespace CoinTracker.Data {
             string error = "";
             using (WebClient wc = new WebClient()) {
                 try {
-                    string jsonString = wc.DownloadString(String.Format("https://bch-chain.api.btc.com/v3/address/{0}/tx?page={1}&pagesize={2}", addr, page, pagesize));
+                    string jsonString = wc.DownloadString(String.Format(App.url_bch_api + "/address/{0}/tx?page={1}&pagesize={2}", addr, page, pagesize));
                     obj = JsonConvert.DeserializeObject<dynamic>(jsonString);
                 } catch (Exception ex) { success = false; error = ex.Message; }
             }
@@ -29,7 +29,7 @@ namespace CoinTracker.Data {
             string error = "";
             using (WebClient wc = new WebClient()) {
                 try {
-                    string jsonString = wc.DownloadString(String.Format("https://bch-chain.api.btc.com/v3/address/{0}", addr));
+                    string jsonString = wc.DownloadString(String.Format(App.url_bch_api + "/address/{0}", addr));
                     obj = JsonConvert.DeserializeObject<dynamic>(jsonString);
                 } catch (Exception ex) { success = false; error = ex.Message; }
             }
@@ -159,7 +159,7 @@ namespace CoinTracker.Data {
 
 
         public static Tuple<List<block_item>> get_block_history_by_days(DateTime dt_from, DateTime dt_to) {
-            string url_by_date = @"https://bch-chain.api.btc.com/v3/block/date/{0}";
+            string url_by_date = App.url_bch_api + "/block/date/{0}";
             string url_block = @"https://bch.btc.com/{0}";
             List<block_item> block_list = new List<block_item>();
 

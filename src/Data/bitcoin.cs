@@ -27,7 +27,7 @@ namespace CoinTracker.Data
             {
                 try
                 {
-                    dyn_data = JsonConvert.DeserializeObject<dynamic>(dloader.DownloadString(string.Format("https://chain.api.btc.com/v3/address/{0}/tx?page={1}&pagesize={2}", addr, page, pagesize)));
+                    dyn_data = JsonConvert.DeserializeObject<dynamic>(dloader.DownloadString(string.Format(App.url_btc_api + "/address/{0}/tx?page={1}&pagesize={2}", addr, page, pagesize)));
                 }
                 catch (Exception ex)
                 {
@@ -53,7 +53,7 @@ namespace CoinTracker.Data
             {
                 try
                 {
-                    dyn_data = JsonConvert.DeserializeObject<dynamic>(dloader.DownloadString(string.Format("https://chain.api.btc.com/v3/address/{0}", addr)));
+                    dyn_data = JsonConvert.DeserializeObject<dynamic>(dloader.DownloadString(string.Format(App.url_btc_api + "/address/{0}", addr)));
                 }
                 catch (Exception ex)
                 {
@@ -247,7 +247,7 @@ namespace CoinTracker.Data
         /// </summary>
         public static Tuple<List<block_item>> get_block_history_by_days(DateTime dt_from, DateTime dt_to)
         {
-            string t_url = "https://chain.api.btc.com/v3/block/date/{0}";
+            string t_url = App.url_btc_api + "/block/date/{0}";
 
             string t_link = "https://btc.com/{0}";
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using YLScsDebug;
-using YLScsTools;
 
 namespace CoinTracker.Data
 {

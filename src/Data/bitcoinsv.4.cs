@@ -14,7 +14,7 @@ namespace CoinTracker.Data
         /// </summary>
         public static Tuple<List<block_item>> get_block_history_by_days(DateTime dt_from, DateTime dt_to)
         {
-            var url_data = "https://bsv-chain.api.btc.com/v3/block/date/{0}";
+            var url_data = App.url_bsv_api + "/block/date/{0}";
             var url_details = "https://bsv.btc.com/{0}";
             List<block_item> _blocks = new List<block_item>();
 

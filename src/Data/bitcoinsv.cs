@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
-using CoinTracker.Classes;
-using CoinTracker.Modules;
 
 namespace CoinTracker.Data
 {
@@ -25,7 +23,7 @@ namespace CoinTracker.Data
                 {
                     // The range is zero-based from page and pagesize; page 2 with pagesize 50 asks
                     // for from=50&to=100. A page below 1 gives a negative from.
-                    currblock = JsonConvert.DeserializeObject<dynamic>(wc.DownloadString(String.Format("https://bchsvexplorer.com/api/addrs/{0}/txs?from={1}&to={2}", addr, (page - 1) * pagesize, page * pagesize)));
+                    currblock = JsonConvert.DeserializeObject<dynamic>(wc.DownloadString(String.Format(App.url_bsv_insight_api + "/addrs/{0}/txs?from={1}&to={2}", addr, (page - 1) * pagesize, page * pagesize)));
                 }
                 catch (Exception ex)
                 {
@@ -51,7 +49,7 @@ namespace CoinTracker.Data
             {
                 try
                 {
-                    currblock = JsonConvert.DeserializeObject<dynamic>(wc.DownloadString(String.Format("https://bchsvexplorer.com/api/addr/{0}", addr)));
+                    currblock = JsonConvert.DeserializeObject<dynamic>(wc.DownloadString(String.Format(App.url_bsv_insight_api + "/addr/{0}", addr)));
                 }
                 catch (Exception ex)
                 {

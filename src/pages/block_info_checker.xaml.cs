@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
-using YLUDCLib;
 using System.ComponentModel;
 using CoinTracker.Data;
 

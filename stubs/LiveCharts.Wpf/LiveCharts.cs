@@ -1,0 +1,124 @@
+// Stand-in for the LiveCharts.Wpf chart library (not served by NuGet here). It holds only the
+// types and members CoinTracker uses, keeps the series and their values, and draws nothing.
+using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LiveCharts
+{
+    /// <summary>The points of one series.</summary>
+    public class ChartValues<T> : ObservableCollection<T>
+    {
+    }
+
+    /// <summary>The series shown by a chart.</summary>
+    public class SeriesCollection : ObservableCollection<object>
+    {
+    }
+}
+
+namespace LiveCharts.Defaults
+{
+    /// <summary>A value at a point in time.</summary>
+    public class DateTimePoint
+    {
+        public DateTimePoint()
+        {
+        }
+
+        public DateTimePoint(DateTime dateTime, double value)
+        {
+            DateTime = dateTime;
+            Value = value;
+        }
+
+        public DateTime DateTime { get; set; }
+        public double Value { get; set; }
+    }
+}
+
+namespace LiveCharts.Wpf
+{
+    /// <summary>A line through the values; it takes the chart's DataContext for its bindings.</summary>
+    public class LineSeries : FrameworkElement
+    {
+        public static readonly DependencyProperty ValuesProperty =
+            DependencyProperty.Register("Values", typeof(object), typeof(LineSeries));
+        public static readonly DependencyProperty TitleProperty =
+            DependencyProperty.Register("Title", typeof(string), typeof(LineSeries));
+        public static readonly DependencyProperty PointGeometrySizeProperty =
+            DependencyProperty.Register("PointGeometrySize", typeof(double), typeof(LineSeries), new PropertyMetadata(8.0));
+
+        public object Values
+        {
+            get { return GetValue(ValuesProperty); }
+            set { SetValue(ValuesProperty, value); }
+        }
+
+        public string Title
+        {
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
+        }
+
+        public double PointGeometrySize
+        {
+            get { return (double)GetValue(PointGeometrySizeProperty); }
+            set { SetValue(PointGeometrySizeProperty, value); }
+        }
+    }
+
+    /// <summary>A chart with X and Y axes; this stand-in shows an empty area.</summary>
+    public class CartesianChart : Control
+    {
+        public static readonly DependencyProperty SeriesProperty =
+            DependencyProperty.Register("Series", typeof(SeriesCollection), typeof(CartesianChart),
+                new PropertyMetadata(null, OnSeriesChanged));
+
+        public CartesianChart()
+        {
+            // Each chart gets its own collection, so series written as XAML children are added to it.
+            SetCurrentValue(SeriesProperty, new SeriesCollection());
+        }
+
+        public SeriesCollection Series
+        {
+            get { return (SeriesCollection)GetValue(SeriesProperty); }
+            set { SetValue(SeriesProperty, value); }
+        }
+
+        static void OnSeriesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var chart = (CartesianChart)d;
+            var old_series = e.OldValue as SeriesCollection;
+            if (old_series != null)
+            {
+                old_series.CollectionChanged -= chart.SeriesCollectionChanged;
+                foreach (var s in old_series) chart.RemoveLogicalChild(s);
+            }
+            var new_series = e.NewValue as SeriesCollection;
+            if (new_series != null)
+            {
+                new_series.CollectionChanged += chart.SeriesCollectionChanged;
+                foreach (var s in new_series) chart.AdoptSeries(s);
+            }
+        }
+
+        void SeriesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null)
+                foreach (var s in e.OldItems) RemoveLogicalChild(s);
+            if (e.NewItems != null)
+                foreach (var s in e.NewItems) AdoptSeries(s);
+        }
+
+        // A series becomes a logical child, so its bindings read the chart's DataContext.
+        void AdoptSeries(object s)
+        {
+            var element = s as FrameworkElement;
+            if (element != null && element.Parent == null) AddLogicalChild(element);
+        }
+    }
+}
