@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using CoinTracker;
 using Explorer;
 using Xunit;
 
@@ -15,11 +14,10 @@ namespace CoinTracker.Tests
     /// </summary>
     public class ExplorerFixture : IDisposable
     {
-        public static readonly string[] ApiSettings = { "url_btc_api", "url_bch_api", "url_bsv_api", "url_bsv_insight_api" };
         public static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         public string BaseUrl;
         Server server;
-        Dictionary<string, string> saved = new Dictionary<string, string>();
+        Dictionary<string, string> saved;
 
         public ExplorerFixture()
         {
@@ -32,7 +30,8 @@ namespace CoinTracker.Tests
             server.Start(port);
             BaseUrl = "http://127.0.0.1:" + port;
 
-            foreach (string key in ApiSettings) saved[key] = App.RegSettings[key, ""];
+            saved = new Dictionary<string, string> { { "url_btc_api", App.url_btc_api }, { "url_bch_api", App.url_bch_api },
+                { "url_bsv_api", App.url_bsv_api }, { "url_bsv_insight_api", App.url_bsv_insight_api } };
             PointSettingsAt("btc", "bch", "bsv");
         }
 
