@@ -2,7 +2,6 @@
 // types and members CoinTracker uses, keeps the series and their values, and draws nothing.
 using System;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -41,7 +40,7 @@ namespace LiveCharts.Defaults
 
 namespace LiveCharts.Wpf
 {
-    /// <summary>A line through the values; it takes the chart's DataContext for its bindings.</summary>
+    /// <summary>A line through the values.</summary>
     public class LineSeries : FrameworkElement
     {
         public static readonly DependencyProperty ValuesProperty =
@@ -74,8 +73,7 @@ namespace LiveCharts.Wpf
     public class CartesianChart : Control
     {
         public static readonly DependencyProperty SeriesProperty =
-            DependencyProperty.Register("Series", typeof(SeriesCollection), typeof(CartesianChart),
-                new PropertyMetadata(null, OnSeriesChanged));
+            DependencyProperty.Register("Series", typeof(SeriesCollection), typeof(CartesianChart));
 
         public CartesianChart()
         {
@@ -87,38 +85,6 @@ namespace LiveCharts.Wpf
         {
             get { return (SeriesCollection)GetValue(SeriesProperty); }
             set { SetValue(SeriesProperty, value); }
-        }
-
-        static void OnSeriesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var chart = (CartesianChart)d;
-            var old_series = e.OldValue as SeriesCollection;
-            if (old_series != null)
-            {
-                old_series.CollectionChanged -= chart.SeriesCollectionChanged;
-                foreach (var s in old_series) chart.RemoveLogicalChild(s);
-            }
-            var new_series = e.NewValue as SeriesCollection;
-            if (new_series != null)
-            {
-                new_series.CollectionChanged += chart.SeriesCollectionChanged;
-                foreach (var s in new_series) chart.AdoptSeries(s);
-            }
-        }
-
-        void SeriesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (e.OldItems != null)
-                foreach (var s in e.OldItems) RemoveLogicalChild(s);
-            if (e.NewItems != null)
-                foreach (var s in e.NewItems) AdoptSeries(s);
-        }
-
-        // A series becomes a logical child, so its bindings read the chart's DataContext.
-        void AdoptSeries(object s)
-        {
-            var element = s as FrameworkElement;
-            if (element != null && element.Parent == null) AddLogicalChild(element);
         }
     }
 }
