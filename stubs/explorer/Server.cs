@@ -113,7 +113,7 @@ namespace Explorer
         /// <summary>
         /// The answer to one request, or null for a path this server does not know.
         /// </summary>
-        public JToken Answer(Uri url)
+        JToken Answer(Uri url)
         {
             string[] parts = url.AbsolutePath.Trim('/').Split('/');
             Ledger ledger;
@@ -128,7 +128,7 @@ namespace Explorer
             if (api == "v3/block" && parts.Length == 5 && parts[3] == "date")
                 return BlocksOfDay(ledger, parts[4]);
             if (api == "api/addr" && parts.Length == 4)
-                return new JObject(new JProperty("addrStr", parts[3]), new JProperty("balance", Coins(Balance(ledger, parts[3]))));
+                return new JObject(new JProperty("balance", Coins(Balance(ledger, parts[3]))));
             if (api == "api/addrs" && parts.Length == 5 && parts[4] == "txs")
                 return InsightTransactions(ledger, parts[3], int.Parse(query["from"] ?? "0"), int.Parse(query["to"] ?? "10"));
             return null;
@@ -182,11 +182,7 @@ namespace Explorer
                 new JProperty("balance_diff", Diff(tx, addr)),
                 new JProperty("confirmations", TipHeight(ledger) - tx.Height + 1),
                 new JProperty("fee", tx.Fee))));
-            return new JObject(new JProperty("data", new JObject(
-                new JProperty("page", page),
-                new JProperty("pagesize", pagesize),
-                new JProperty("total_count", history.Count),
-                new JProperty("list", list))));
+            return new JObject(new JProperty("data", new JObject(new JProperty("list", list))));
         }
 
         static JObject InsightTransactions(Ledger ledger, string addr, int from, int to)
@@ -204,11 +200,7 @@ namespace Explorer
                     new JProperty("value", Coins(o.Value)),
                     new JProperty("scriptPubKey", new JObject(
                         new JProperty("addresses", new JArray(o.Address)))))))))));
-            return new JObject(
-                new JProperty("totalItems", history.Count),
-                new JProperty("from", from),
-                new JProperty("to", Math.Min(to, history.Count)),
-                new JProperty("items", items));
+            return new JObject(new JProperty("items", items));
         }
 
         static JObject BlocksOfDay(Ledger ledger, string yyyyMMdd)
