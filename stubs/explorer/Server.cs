@@ -176,11 +176,12 @@ namespace Explorer
         static JObject AddressTransactions(Ledger ledger, string addr, int page, int pagesize)
         {
             List<Transaction> history = History(ledger, addr);
+            long tip = TipHeight(ledger);
             var list = new JArray(history.Skip((page - 1) * pagesize).Take(pagesize).Select(tx => new JObject(
                 new JProperty("hash", tx.Txid),
                 new JProperty("block_time", BlockTime(ledger, tx.Height)),
                 new JProperty("balance_diff", Diff(tx, addr)),
-                new JProperty("confirmations", TipHeight(ledger) - tx.Height + 1),
+                new JProperty("confirmations", tip - tx.Height + 1),
                 new JProperty("fee", tx.Fee))));
             return new JObject(new JProperty("data", new JObject(new JProperty("list", list))));
         }
@@ -188,10 +189,11 @@ namespace Explorer
         static JObject InsightTransactions(Ledger ledger, string addr, int from, int to)
         {
             List<Transaction> history = History(ledger, addr);
+            long tip = TipHeight(ledger);
             var items = new JArray(history.Skip(from).Take(to - from).Select(tx => new JObject(
                 new JProperty("txid", tx.Txid),
                 new JProperty("blocktime", BlockTime(ledger, tx.Height)),
-                new JProperty("confirmations", TipHeight(ledger) - tx.Height + 1),
+                new JProperty("confirmations", tip - tx.Height + 1),
                 new JProperty("fees", Coins(tx.Fee)),
                 new JProperty("vin", new JArray(tx.Inputs.Select(i => new JObject(
                     new JProperty("addr", i.Address),
