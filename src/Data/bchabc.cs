@@ -55,7 +55,7 @@ namespace CoinTracker.Data {
                 for (int page = 1; page <= max_page; page++) {
                     Thread.Sleep(1000);
                     tuple = get_tx(addr, page, 50);
-                    if (!tuple.Item2) break;
+                    if (!tuple.Item2) return new Tuple<List<tx_item>, bool, decimal>(tx_list, false, balance_coin);
                     dynamic obj = tuple.Item1;
 
                     if (obj.data.list.Count == 0) break;
@@ -110,7 +110,7 @@ namespace CoinTracker.Data {
                 for (int page = 1; ; page++) {
                     Thread.Sleep(1000);
                     tuple = get_tx(addr, page, 50);
-                    if (!tuple.Item2) break;
+                    if (!tuple.Item2) return new Tuple<List<tx_item>, bool, decimal>(tx_list, false, balance_coin);
                     dynamic obj = tuple.Item1;
 
                     if (obj.data.list.Count == 0) break;

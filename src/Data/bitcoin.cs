@@ -100,9 +100,9 @@ namespace CoinTracker.Data
                 {
                     Thread.Sleep(1000);
                     Tuple<dynamic, bool, string> tx = get_tx(addr, iPage);
-                    // A failed page ends paging but still returns success with the rows gathered
-                    // so far, so a partial history looks complete.
-                    if (!tx.Item2) break;
+                    // A failed page ends paging and returns the rows gathered so far, flagged as a
+                    // failure.
+                    if (!tx.Item2) return new Tuple<List<tx_item>, bool, decimal>(lst, false, balance);
                     dynamic tx_data = tx.Item1;
 
                     // An empty list means the pages are used up.
@@ -181,7 +181,7 @@ namespace CoinTracker.Data
                 {
                     Thread.Sleep(1000);
                     Tuple<dynamic, bool, string> tx = get_tx(addr, iPage, 50);
-                    if (!tx.Item2) break;
+                    if (!tx.Item2) return new Tuple<List<tx_item>, bool, decimal>(lst, false, balance);
                     dynamic tx_data = tx.Item1;
 
                     if (tx_data.data.list.Count == 0) break;

@@ -34,7 +34,7 @@ namespace CoinTracker.Data
                     req = get_tx(addr, i, 50);
                     if (!req.Item2)
                     {
-                        break;
+                        return new Tuple<List<tx_item>, bool, decimal>(ret, false, balance);
                     }
                     var dynamicObj = req.Item1;
 

@@ -37,7 +37,7 @@ namespace CoinTracker.Data
                     res = get_tx(addr, count, 50);
 
                     if (!res.Item2)
-                        break;
+                        return new Tuple<List<tx_item>, bool, decimal>(tx_items, false, current_balance);
 
                     var json = res.Item1;
                     if (json.items.Count == 0)

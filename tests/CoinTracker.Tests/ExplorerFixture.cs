@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Explorer;
 using Xunit;
 
@@ -21,11 +22,7 @@ namespace CoinTracker.Tests
 
         public ExplorerFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            int port = FreePort();
             server = new Server(new Dictionary<string, Ledger> { { "btc", BuildLedger() }, { "bch", BuildLedger() }, { "bsv", BuildLedger() } });
             server.Start(port);
             BaseUrl = "http://127.0.0.1:" + port;
@@ -35,12 +32,22 @@ namespace CoinTracker.Tests
             PointSettingsAt("btc", "bch", "bsv");
         }
 
-        public void PointSettingsAt(string btc, string bch, string bsv)
+        public static int FreePort()
         {
-            App.RegSettings["url_btc_api"] = BaseUrl + "/" + btc + "/v3";
-            App.RegSettings["url_bch_api"] = BaseUrl + "/" + bch + "/v3";
-            App.RegSettings["url_bsv_api"] = BaseUrl + "/" + bsv + "/v3";
-            App.RegSettings["url_bsv_insight_api"] = BaseUrl + "/" + bsv + "/api";
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void PointSettingsAt(string btc, string bch, string bsv, string base_url = null)
+        {
+            base_url = base_url ?? BaseUrl;
+            App.RegSettings["url_btc_api"] = base_url + "/" + btc + "/v3";
+            App.RegSettings["url_bch_api"] = base_url + "/" + bch + "/v3";
+            App.RegSettings["url_bsv_api"] = base_url + "/" + bsv + "/v3";
+            App.RegSettings["url_bsv_insight_api"] = base_url + "/" + bsv + "/api";
         }
 
         public void Dispose()
@@ -94,6 +101,52 @@ namespace CoinTracker.Tests
         {
             long unix = (long)(DateTime.Parse(time).ToUniversalTime() - Epoch).TotalSeconds;
             return new Block { Height = height, Hash = "day" + height, Time = unix, Size = 200 + height, PoolName = "pool" + height, PoolLink = "http://pool" + height, Reward = 1250000000 + height };
+        }
+    }
+
+    /// <summary>
+    /// Passes each request on to the explorer stand-in, except the second page of transactions
+    /// (page=2, or from=50 in the Insight style), which answers 500.
+    /// </summary>
+    public class SecondPageFails : IDisposable
+    {
+        public string BaseUrl;
+        HttpListener listener = new HttpListener();
+
+        public SecondPageFails(string target)
+        {
+            BaseUrl = "http://127.0.0.1:" + ExplorerFixture.FreePort();
+            listener.Prefixes.Add(BaseUrl + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = listener.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                    string query = context.Request.Url.Query;
+                    byte[] body = new byte[0];
+                    if (query.Contains("page=2&") || query.Contains("from=50&"))
+                        context.Response.StatusCode = 500;
+                    else
+                        using (var client = new WebClient())
+                            body = client.DownloadData(target + context.Request.Url.PathAndQuery);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
         }
     }
 
