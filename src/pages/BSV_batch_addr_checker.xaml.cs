@@ -79,6 +79,7 @@ namespace CoinTracker.pages
             var list = info.Item2;
 
             var addr_info_list = new ObservableCollection<address_balance_info>();
+            var all_ok = true;
 
             foreach (var addr in list)
             {
@@ -89,18 +90,18 @@ namespace CoinTracker.pages
                 var tuple = bitcoinsv.get_balance_history_by_days(addr, Convert.ToInt32(App.RegSettings["maxdays_numbers", "365"]));
                 var ok = tuple.Item2;
 
-                // Addresses whose lookup fails are left out silently; the run as a whole still
-                // reports success.
+                // Addresses whose lookup fails are left out, and the run as a whole reports
+                // failure.
                 if (ok)
                 {
                     var addr_info = new address_balance_info() { addr = addr, history = tuple.Item1 };
                     addr_info_list.Add(addr_info);
                 }
+                else
+                    all_ok = false;
             }
 
-            // The success flag is always true here, so the error branch in RunWorkerCompleted is
-            // never reached from this worker.
-            e1.Result = new Tuple<ObservableCollection<address_balance_info>, BSV_batch_addr_checker, bool>(addr_info_list, parent_page, true);
+            e1.Result = new Tuple<ObservableCollection<address_balance_info>, BSV_batch_addr_checker, bool>(addr_info_list, parent_page, all_ok);
         }
 
         /// <summary>
@@ -223,13 +224,16 @@ namespace CoinTracker.pages
 
         public void save_settings()
         {
-            // Writes the textbox into the currently selected list file, and ignores any I/O error.
+            // Writes the textbox into the currently selected list file, and tells of any I/O error.
             string file_name = Global.ModulePath + "\\bsv_lists\\" + comboBox.SelectedItem + ".txt";
             try
             {
                 File.WriteAllText(file_name, textBox.Text);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(string.Format(App.Lang["failed_to_save_list"], ex.Message), App.Lang["AppName"], System.Windows.MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void button1_Click(object sender, RoutedEventArgs e)
@@ -262,6 +266,8 @@ namespace CoinTracker.pages
 
         private void button1_Copy_Click(object sender, RoutedEventArgs e)
         {
+            // Nothing selected means there is no list to delete.
+            if (comboBox.SelectedItem == null) return;
             // The default list cannot be deleted; the comparison ignores case.
             if (String.Compare(comboBox.SelectedItem.ToString(), "default", true) == 0)
             {
@@ -317,7 +323,10 @@ namespace CoinTracker.pages
                 {
                     File.WriteAllText(file_name, textBox.Text);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(string.Format(App.Lang["failed_to_save_list"], ex.Message), App.Lang["AppName"], System.Windows.MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
 
             if (item_added.Length > 0)

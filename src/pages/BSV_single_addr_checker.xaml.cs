@@ -40,8 +40,13 @@ namespace CoinTracker.pages
             ObservableCollection<Data.tx_item> txs = new ObservableCollection<Data.tx_item>();
             Data.notified_decimal notified_decimal = new Data.notified_decimal();
             // The saved maximum transaction count is divided by 50 before the call, so the default
-            // "500" passes 10; a non-numeric setting throws here.
-            var result = Data.bitcoinsv.get_balance_history(addr, Convert.ToInt32(App.RegSettings["maxtrans_numbers", "500"])/50);
+            // "500" passes 10; a non-numeric setting counts as a failed lookup.
+            var result = new Tuple<System.Collections.Generic.List<Data.tx_item>, bool, decimal>(null, false, 0);
+            try
+            {
+                result = Data.bitcoinsv.get_balance_history(addr, Convert.ToInt32(App.RegSettings["maxtrans_numbers", "500"])/50);
+            }
+            catch (Exception) { }
             if (result.Item2==true)
             {
                 foreach(var i in result.Item1)

@@ -70,7 +70,7 @@ namespace CoinTracker.pages
         }
         /// <summary>
         /// Addresses are fetched one after another on the worker thread; one whose lookup fails is
-        /// left out instead of stopping the batch.
+        /// left out instead of stopping the batch, and the run reports failure.
         /// </summary>
         static void DoWork(object s1, DoWorkEventArgs e1)
         {
@@ -79,6 +79,7 @@ namespace CoinTracker.pages
             var addrlist = xxx.Item2;
             var me = s1 as BackgroundWorker;
             ObservableCollection<Data.address_balance_info> history_list = new ObservableCollection<Data.address_balance_info>();
+            bool ok = true;
             foreach (var i in addrlist)
             {
                 // The reported percentage is always 0; only the address in UserState is shown in
@@ -92,10 +93,12 @@ namespace CoinTracker.pages
                     ai.history = result.Item1;
                     history_list.Add(ai);
                 }
+                else
+                {
+                    ok = false;
+                }
             }
-            // The flag is always true here, so the error box in RunWorkerCompleted is never
-            // reached from this path.
-            e1.Result = new Tuple<ObservableCollection<Data.address_balance_info>, bchabc_batch_track, bool>(history_list, view, true);
+            e1.Result = new Tuple<ObservableCollection<Data.address_balance_info>, bchabc_batch_track, bool>(history_list, view, ok);
         }
         static void ProgressChanged(object s1, ProgressChangedEventArgs e1)
         {
@@ -208,9 +211,9 @@ namespace CoinTracker.pages
             {
                 File.WriteAllText(filepath, textBox.Text);
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show(string.Format(App.Lang["failed_to_save_list"], ex.Message), App.Lang["AppName"], MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -245,7 +248,9 @@ namespace CoinTracker.pages
 
         private void button1_Copy_Click(object sender, RoutedEventArgs e)
         {
-            // "default" cannot be deleted whatever its letter case; throws if nothing is selected.
+            // "default" cannot be deleted whatever its letter case; with nothing selected there is
+            // no list to delete.
+            if (comboBox.SelectedItem == null) return;
             if (String.Compare(comboBox.SelectedItem.ToString(), "default", true) == 0)
             {
                 MessageBox.Show(App.Lang["cannot_del_default_list"], App.Lang["AppName"], MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -300,9 +305,9 @@ namespace CoinTracker.pages
                 {
                     File.WriteAllText(filepath, textBox.Text);
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show(string.Format(App.Lang["failed_to_save_list"], ex.Message), App.Lang["AppName"], MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
 

@@ -88,7 +88,13 @@ namespace CoinTracker.pages
             notified_decimal new_final_balance = new notified_decimal();
             // The setting is a transaction count, and dividing by 50 turns it into what is passed
             // on. For example, the default 500 becomes 10.
-            var getdata = bchabc.get_balance_history(addr, Convert.ToInt32(App.RegSettings["maxtrans_numbers", "500"]) / 50);
+            // A non-numeric setting counts as a failed lookup.
+            var getdata = new Tuple<System.Collections.Generic.List<tx_item>, bool, decimal>(null, false, 0);
+            try
+            {
+                getdata = bchabc.get_balance_history(addr, Convert.ToInt32(App.RegSettings["maxtrans_numbers", "500"]) / 50);
+            }
+            catch (Exception) { }
 
             if (getdata.Item2)
             {

@@ -85,7 +85,13 @@ namespace CoinTracker.pages
 
             notified_decimal new_final_balance = new notified_decimal();
             // The transaction-count setting divided by 50. The default 500 gives 10.
-            var getdata = bitcoin.get_balance_history(addr, Convert.ToInt32(App.RegSettings["maxtrans_numbers", "500"]) / 50);
+            // A non-numeric setting counts as a failed lookup.
+            var getdata = new Tuple<System.Collections.Generic.List<tx_item>, bool, decimal>(null, false, 0);
+            try
+            {
+                getdata = bitcoin.get_balance_history(addr, Convert.ToInt32(App.RegSettings["maxtrans_numbers", "500"]) / 50);
+            }
+            catch (Exception) { }
 
             if (getdata.Item2)
             {

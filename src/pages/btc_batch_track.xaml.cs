@@ -71,7 +71,7 @@ namespace CoinTracker.pages
         /// <summary>
         /// Runs off the UI thread: it touches no controls and passes the page along in the tuples
         /// so the static handlers can reach it. Addresses whose lookup fails (Item2 false) are left
-        /// out, so the result may hold fewer rows than addresses.
+        /// out, so the result may hold fewer rows than addresses, and the run reports failure.
         /// </summary>
         static void DoWork(Object s1, System.ComponentModel.DoWorkEventArgs e1)
         {
@@ -81,6 +81,7 @@ namespace CoinTracker.pages
             var win = tp.Item1;
             var addrs = tp.Item2;
             ObservableCollection<address_balance_info> addr_info_list = new ObservableCollection<address_balance_info>();
+            bool succeed = true;
 
             foreach (var addr in addrs)
             {
@@ -95,11 +96,13 @@ namespace CoinTracker.pages
                     abi.history = result.Item1;
                     addr_info_list.Add(abi);
                 }
+                else
+                {
+                    succeed = false;
+                }
             }
-            // The success flag is always true here, so the error branch in RunWorkerCompleted is
-            // reached only if this is changed.
             e1.Result = new Tuple<ObservableCollection<address_balance_info>, btc_batch_track, bool>(addr_info_list,
-                win, true);
+                win, succeed);
         }
         static void ProgressChanged(Object s1, ProgressChangedEventArgs e1)
         {
@@ -222,13 +225,21 @@ namespace CoinTracker.pages
 
         public void save_settings()
         {
-            // Writes the text box to the selected list's file; write errors are ignored.
+            // Writes the text box to the selected list's file; write errors are shown.
             string fn = Global.ModulePath + "\\btc_lists\\" + comboBox.SelectedItem + ".txt";
             try
             {
                 System.IO.File.WriteAllText(fn, textBox.Text);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format(App.Lang["failed_to_save_list"],
+                    ex.Message),
+                    App.Lang["AppName"],
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Error
+                    );
+            }
         }
 
         private void button1_Click(object sender, RoutedEventArgs e)
@@ -270,7 +281,8 @@ namespace CoinTracker.pages
         private void button1_Copy_Click(object sender, RoutedEventArgs e)
         {
             // The default list is protected because the page falls back to it on start and after a
-            // delete.
+            // delete. Nothing selected means there is no list to delete.
+            if (comboBox.SelectedItem == null) return;
             if (String.Compare(comboBox.SelectedItem.ToString(), "default", true) == 0)
             {
                 MessageBox.Show(App.Lang["cannot_del_default_list"],
@@ -344,7 +356,15 @@ namespace CoinTracker.pages
                 {
                     System.IO.File.WriteAllText(filepath1, textBox.Text);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(String.Format(App.Lang["failed_to_save_list"],
+                        ex.Message),
+                        App.Lang["AppName"],
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Error
+                        );
+                }
             }
 
             if (selected.Length > 0)

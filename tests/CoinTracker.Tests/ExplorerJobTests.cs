@@ -164,20 +164,20 @@ namespace CoinTracker.Tests
         }
 
         [Fact]
-        public async Task failed_later_page_gives_false_with_rows_read()
+        public void failed_later_page_gives_false_with_rows_read()
         {
             using (var proxy = new SecondPageFails(explorer.BaseUrl))
             {
                 explorer.PointSettingsAt("btc", "bch", "bsv", proxy.BaseUrl);
                 try
                 {
-                    var results = await Task.WhenAll(
-                        Task.Run(() => bitcoin.get_balance_history("many")),
-                        Task.Run(() => bchabc.get_balance_history("many")),
-                        Task.Run(() => bitcoinsv.get_balance_history("many")),
-                        Task.Run(() => bitcoin.get_balance_history_by_days("many", 1000)),
-                        Task.Run(() => bchabc.get_balance_history_by_days("many", 1000)),
-                        Task.Run(() => bitcoinsv.get_balance_history_by_days("many", 1000)));
+                    var results = new[] {
+                        bitcoin.get_balance_history("many"),
+                        bchabc.get_balance_history("many"),
+                        bitcoinsv.get_balance_history("many"),
+                        bitcoin.get_balance_history_by_days("many", 1000),
+                        bchabc.get_balance_history_by_days("many", 1000),
+                        bitcoinsv.get_balance_history_by_days("many", 1000) };
                     Assert.All(results, r => Assert.False(r.Item2));
                     Assert.All(results, r => Assert.Equal(50, r.Item1.Count));
                     Assert.All(results, r => Assert.Equal(0.51m, r.Item3));
