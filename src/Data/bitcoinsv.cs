@@ -2,6 +2,13 @@ using System;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
+using System.Windows;
+using System.Windows.Media.Animation;
+using YLLibs;
+using Newtonsoft.Json.Linq;
+using LiveCharts;
+using LiveCharts.Defaults;
+using Microsoft.Win32;
 
 namespace CoinTracker.Data
 {
