@@ -14,7 +14,7 @@ using System.Windows.Input;
 namespace CoinTracker.pages
 {
     /// <summary>
-    /// bsv_single_addr_checker.xaml 的交互逻辑
+    /// BSV_single_addr_checker.xaml 的交互逻辑
     /// </summary>
     public partial class BSV_single_addr_checker : UserControl
     {
