@@ -82,12 +82,11 @@ namespace CoinTracker.pages
                 }
             }
 
-            // ok is true only when all three lookups failed. The completion handler therefore
-            // records the address only when it is false, that is, when at least one network
+            // The completion handler records the address only when at least one network
             // answered.
-            var ok = !(tuple1.Item2 || tuple2.Item2 || tuple3.Item2);
+            var all_failed = !(tuple1.Item2 || tuple2.Item2 || tuple3.Item2);
 
-            e1.Result = new Tuple<ObservableCollection<tx_item>, ObservableCollection<tx_item>, ObservableCollection<tx_item>, BSVBCHBTC_single_addr_checker, bool>(bsv_list, bch_list, btc_list, parent_page, ok);
+            e1.Result = new Tuple<ObservableCollection<tx_item>, ObservableCollection<tx_item>, ObservableCollection<tx_item>, BSVBCHBTC_single_addr_checker, bool>(bsv_list, bch_list, btc_list, parent_page, all_failed);
         }
 
         private static void RunWorkerCompleted(object s1, RunWorkerCompletedEventArgs e1)
@@ -97,9 +96,9 @@ namespace CoinTracker.pages
             var bch_list = info.Item2;
             var btc_list = info.Item3;
             var parent_page = info.Item4;
-            var ok = info.Item5;
+            var all_failed = info.Item5;
 
-            if (ok == false)
+            if (all_failed == false)
             {
                 // The address typed is moved to the front, Distinct keeps the first copy, and the
                 // list is trimmed to 10 entries, newest first.
