@@ -73,7 +73,7 @@ namespace CoinTracker.pages
         /// </summary>
         private static void DoWork(object s1, DoWorkEventArgs e1)
         {
-            var e = s1 as BackgroundWorker;
+            var worker = s1 as BackgroundWorker;
             var info = e1.Argument as Tuple<BSV_batch_addr_checker, List<string>>;
             var parent_page = info.Item1;
             var list = info.Item2;
@@ -85,7 +85,7 @@ namespace CoinTracker.pages
             {
                 // The page goes along with each address because the static ProgressChanged handler
                 // has no other way to reach the label.
-                e.ReportProgress(0, new Tuple<BSV_batch_addr_checker, string>(parent_page, addr));
+                worker.ReportProgress(0, new Tuple<BSV_batch_addr_checker, string>(parent_page, addr));
 
                 var tuple = bitcoinsv.get_balance_history_by_days(addr, Convert.ToInt32(App.RegSettings["maxdays_numbers", "365"]));
                 var ok = tuple.Item2;
@@ -161,7 +161,7 @@ namespace CoinTracker.pages
                 decimal balance = 0;
                 foreach (var addr_info in addr_info_list)
                 {
-                    decimal balance_splus1 = 0;
+                    decimal addr_balance = 0;
                     if (addr_info.history.Count > 0)
                     {
                         var dateNow = DateTime.Now;
@@ -175,12 +175,12 @@ namespace CoinTracker.pages
                             // for that day.
                             if ((dateNow - date).TotalDays > i)
                             {
-                                balance_splus1 = item.balance;
+                                addr_balance = item.balance;
                                 break;
                             }
                         }
                     }
-                    balance += balance_splus1;
+                    balance += addr_balance;
                 }
                 parent_page.lc_data.values.Add(new linechart_model(now.AddDays(-i), (double)balance));
             }

@@ -34,9 +34,9 @@ namespace CoinTracker.pages
         /// </summary>
         static void DoWork(object s1, DoWorkEventArgs e1)
         {
-            var xx = e1.Argument as Tuple<BSV_single_addr_checker, string>;
-            var view = xx.Item1;
-            var addr = xx.Item2;
+            var args = e1.Argument as Tuple<BSV_single_addr_checker, string>;
+            var view = args.Item1;
+            var addr = args.Item2;
             ObservableCollection<Data.tx_item> txs = new ObservableCollection<Data.tx_item>();
             Data.notified_decimal notified_decimal = new Data.notified_decimal();
             // The saved maximum transaction count is divided by 50 before the call, so the default
@@ -66,11 +66,11 @@ namespace CoinTracker.pages
         /// </summary>
         static void RunWorkerCompleted(object s1, RunWorkerCompletedEventArgs e1)
         {
-            var xxx = e1.Result as Tuple<ObservableCollection<Data.tx_item>, Data.notified_decimal, BSV_single_addr_checker, bool>;
-            ObservableCollection<Data.tx_item> txs = xxx.Item1;
-            Data.notified_decimal balance = xxx.Item2;
-            BSV_single_addr_checker view = xxx.Item3;
-            var ok = xxx.Item4;
+            var args = e1.Result as Tuple<ObservableCollection<Data.tx_item>, Data.notified_decimal, BSV_single_addr_checker, bool>;
+            ObservableCollection<Data.tx_item> txs = args.Item1;
+            Data.notified_decimal balance = args.Item2;
+            BSV_single_addr_checker view = args.Item3;
+            var ok = args.Item4;
             //清空原信息
             view.txs.Clear();
             // Reset first so a failed query leaves a zero balance and an empty grid instead of the

@@ -74,17 +74,17 @@ namespace CoinTracker.pages
         /// </summary>
         static void DoWork(object s1, DoWorkEventArgs e1)
         {
-            var xxx = e1.Argument as Tuple<bchabc_batch_track, List<string>>;
-            var view = xxx.Item1;
-            var addrlist = xxx.Item2;
-            var me = s1 as BackgroundWorker;
+            var args = e1.Argument as Tuple<bchabc_batch_track, List<string>>;
+            var view = args.Item1;
+            var addrlist = args.Item2;
+            var worker = s1 as BackgroundWorker;
             ObservableCollection<Data.address_balance_info> history_list = new ObservableCollection<Data.address_balance_info>();
             bool ok = true;
             foreach (var i in addrlist)
             {
                 // The reported percentage is always 0; only the address in UserState is shown in
                 // the progress label.
-                me.ReportProgress(0, new Tuple<bchabc_batch_track, string>(view, i));
+                worker.ReportProgress(0, new Tuple<bchabc_batch_track, string>(view, i));
                 var result = Data.bchabc.get_balance_history_by_days(i, Convert.ToInt32(App.RegSettings["maxdays_numbers", "365"]));
                 if (result.Item2 == true)
                 {
@@ -102,18 +102,18 @@ namespace CoinTracker.pages
         }
         static void ProgressChanged(object s1, ProgressChangedEventArgs e1)
         {
-            var xx = e1.UserState as Tuple<bchabc_batch_track, string>;
-            var view = xx.Item1;
-            var currdata = xx.Item2;
+            var args = e1.UserState as Tuple<bchabc_batch_track, string>;
+            var view = args.Item1;
+            var currdata = args.Item2;
             view.progressLabel.Content = string.Format(App.Lang["read_info_wait"], currdata);
         }
         
         static void RunWorkerCompleted(object s1, RunWorkerCompletedEventArgs e1)
         {
-            var xxx = e1.Result as Tuple<ObservableCollection<Data.address_balance_info>, bchabc_batch_track, bool>;
-            var history_list = xxx.Item1;
-            var view = xxx.Item2;
-            bool ok = xxx.Item3;
+            var args = e1.Result as Tuple<ObservableCollection<Data.address_balance_info>, bchabc_batch_track, bool>;
+            var history_list = args.Item1;
+            var view = args.Item2;
+            bool ok = args.Item3;
             //清空原信息
             view.addr_info_list.Clear();
             view.final_balance.myvalue = 0;
@@ -190,11 +190,11 @@ namespace CoinTracker.pages
             progressGrid.Visibility = Visibility.Visible;
             // Addresses may be separated by line breaks or commas; blanks are dropped after
             // trimming and duplicates removed below.
-            var boxers = textBox.Text.Split('\r', '\n', ',');
+            var lines = textBox.Text.Split('\r', '\n', ',');
             List<string> addrlist = new List<string>();            
-            foreach(var i in boxers)
+            foreach(var i in lines)
             {
-                string s = (i as string).Trim();
+                string s = i.Trim();
                 if (s.Length>0)
                 {
                     addrlist.Add(s);

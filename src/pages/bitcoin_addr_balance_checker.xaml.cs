@@ -174,8 +174,8 @@ namespace CoinTracker.pages
         {
             try
             {
-                string sss = JsonConvert.SerializeObject(addr_history);
-                File.WriteAllText(Global.ModulePath + "\\btc_addr_history.json", sss);
+                string json = JsonConvert.SerializeObject(addr_history);
+                File.WriteAllText(Global.ModulePath + "\\btc_addr_history.json", json);
             }
             catch
             {

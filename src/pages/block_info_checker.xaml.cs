@@ -80,7 +80,7 @@ namespace CoinTracker.pages
         private static void DoWork(object s1, DoWorkEventArgs e1)
         {
             Tuple<block_info_checker, DateTime, DateTime> data = e1.Argument as Tuple<block_info_checker, DateTime, DateTime>;
-            block_info_checker x = data.Item1;
+            block_info_checker page = data.Item1;
             DateTime start_datetime = data.Item2;
             DateTime end_datetime = data.Item3;
             ObservableCollection<block_item> bsv_blocks = new ObservableCollection<block_item>();
@@ -102,7 +102,7 @@ namespace CoinTracker.pages
             }
             // The page is passed back with the results so the static completion handler can reach
             // it.
-            e1.Result = new Tuple<ObservableCollection<block_item>, ObservableCollection<block_item>, ObservableCollection<block_item>, block_info_checker>(bsv_blocks, bch_blocks, btc_blocks, x);
+            e1.Result = new Tuple<ObservableCollection<block_item>, ObservableCollection<block_item>, ObservableCollection<block_item>, block_info_checker>(bsv_blocks, bch_blocks, btc_blocks, page);
         }
 
         /// <summary>
@@ -115,27 +115,27 @@ namespace CoinTracker.pages
             ObservableCollection<block_item> bsv_blocks = data.Item1;
             ObservableCollection<block_item> bch_blocks = data.Item2;
             ObservableCollection<block_item> btc_blocks = data.Item3;
-            block_info_checker x = data.Item4;
+            block_info_checker page = data.Item4;
 
             // The old collection is cleared first, then replaced; grid and label must be rebound
             // because they still point to the old instance.
-            x.bsv_blocks.Clear();
-            x.bsv_blocks = bsv_blocks;
-            x.dataGrid1.ItemsSource = x.bsv_blocks;
-            x.label3.DataContext = x.bsv_blocks;
+            page.bsv_blocks.Clear();
+            page.bsv_blocks = bsv_blocks;
+            page.dataGrid1.ItemsSource = page.bsv_blocks;
+            page.label3.DataContext = page.bsv_blocks;
 
-            x.bch_blocks.Clear();
-            x.bch_blocks = bch_blocks;
-            x.dataGrid2.ItemsSource = x.bch_blocks;
-            x.label4.DataContext = x.bch_blocks;
+            page.bch_blocks.Clear();
+            page.bch_blocks = bch_blocks;
+            page.dataGrid2.ItemsSource = page.bch_blocks;
+            page.label4.DataContext = page.bch_blocks;
 
-            x.btc_blocks.Clear();
-            x.btc_blocks = btc_blocks;
-            x.dataGrid3.ItemsSource = x.btc_blocks;
-            x.label5.DataContext = x.btc_blocks;
+            page.btc_blocks.Clear();
+            page.btc_blocks = btc_blocks;
+            page.dataGrid3.ItemsSource = page.btc_blocks;
+            page.label5.DataContext = page.btc_blocks;
 
             // If DoWork threw, reading Result throws here and the wait overlay stays visible.
-            x.progressGrid.Visibility = Visibility.Collapsed;
+            page.progressGrid.Visibility = Visibility.Collapsed;
         }
 
         private void TextBlock_MouseDown(object sender, MouseButtonEventArgs e)

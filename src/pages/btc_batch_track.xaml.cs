@@ -75,7 +75,7 @@ namespace CoinTracker.pages
         /// </summary>
         static void DoWork(Object s1, System.ComponentModel.DoWorkEventArgs e1)
         {
-            var s = s1 as BackgroundWorker;
+            var worker = s1 as BackgroundWorker;
 
             var tp = e1.Argument as Tuple<btc_batch_track, List<string>>;
             var win = tp.Item1;
@@ -87,7 +87,7 @@ namespace CoinTracker.pages
             {
                 // Percent is always 0; the tuple only carries the address now being fetched, for
                 // the wait label.
-                s.ReportProgress(0, new Tuple<btc_batch_track, string>(win, addr));
+                worker.ReportProgress(0, new Tuple<btc_batch_track, string>(win, addr));
                 var result = bitcoin.get_balance_history_by_days(addr, Convert.ToInt32(App.RegSettings["maxdays_numbers", "365"]));
                 if (result.Item2)
                 {
