@@ -169,8 +169,8 @@ namespace CoinTracker.Data {
                 // One request per calendar day, counted back from dt_to. Example: 2.5 days rounds
                 // up to 3, giving dt_to, dt_to minus 1 and dt_to minus 2. A range of zero or less
                 // gives an empty list.
-                int categ = (int)Math.Ceiling(diffDays);
-                for (int i = 0; i < categ; i++) {
+                int day_count = (int)Math.Ceiling(diffDays);
+                for (int i = 0; i < day_count; i++) {
                     DateTime date = dt_to.AddDays(-i);
                     // The date is put in the URL as yyyyMMdd.
                     string ymd = String.Format("{0:D4}{1:D2}{2:D2}", date.Year, date.Month, date.Day);
@@ -181,15 +181,15 @@ namespace CoinTracker.Data {
                             dynamic obj = JsonConvert.DeserializeObject<dynamic>(jsonString);
                             foreach (var item in obj.data) {
                                 block_item block = new block_item();
-                                block.height = (long)Convert.ToInt64(item.height);
-                                block.size = (decimal)Convert.ToDecimal(item.size);
+                                block.height = Convert.ToInt64(item.height);
+                                block.size = Convert.ToDecimal(item.size);
                                 block.pool_name = item.extras.pool_name.ToString();
                                 block.pool_link = item.extras.pool_link.ToString();
                                 block.hash = item.hash.ToString();
-                                block.reward_block = (decimal)Convert.ToDecimal(item.reward_block) / 100000000;
+                                block.reward_block = Convert.ToDecimal(item.reward_block) / 100000000;
                                 
-                                DateTime millisec_ts = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(Convert.ToDouble(item.timestamp) * 1000);
-                                block.timestamp = (DateTime)millisec_ts.ToLocalTime();
+                                DateTime utc_time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(Convert.ToDouble(item.timestamp) * 1000);
+                                block.timestamp = utc_time.ToLocalTime();
                                 block.details_link = String.Format(url_block, item.hash.ToString());
                                 block.details_name = App.Lang["details_short"];
                                 block_list.Add(block);

@@ -186,7 +186,7 @@ namespace CoinTracker.Data
 
                     if (tx_data.data.list.Count == 0) break;
 
-                    bool many_lines = false;
+                    bool past_cutoff = false;
 
                     foreach (dynamic ln in tx_data.data.list)
                     {
@@ -219,14 +219,14 @@ namespace CoinTracker.Data
                         // the level at the start of the window.
                         if (diff_days > max_day)
                         {
-                            many_lines = true;
+                            past_cutoff = true;
                             break;
                         }
                     }
 
                     // Stops paging once a row has passed the cutoff. Otherwise the loop ends only
                     // on a failed request or an empty page.
-                    if (many_lines) break;
+                    if (past_cutoff) break;
 
                 }
 
@@ -258,9 +258,9 @@ namespace CoinTracker.Data
             {
                 // A partial day rounds up. Example: 1.5 days gives 2 requests, for dt_to and the
                 // day before it.
-                int r = (int)Math.Ceiling(N_Days);
+                int day_count = (int)Math.Ceiling(N_Days);
 
-                for (int idx = 0; idx < r; idx++)
+                for (int idx = 0; idx < day_count; idx++)
                 {
                     DateTime dt = dt_to.AddDays(-idx);
 

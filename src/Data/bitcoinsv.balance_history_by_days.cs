@@ -48,10 +48,10 @@ namespace CoinTracker.Data
                     foreach (var tx in json.items)
                     {
                         // tx_date
-                        DateTime DateTimeBitcoin = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                        DateTime unix_epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                         // blocktime is in seconds since the Unix epoch; it is scaled to
                         // milliseconds and shown in local time.
-                        DateTime tx_date = DateTimeBitcoin.AddMilliseconds((long)(tx.blocktime * 1000)).ToLocalTime();
+                        DateTime tx_date = unix_epoch.AddMilliseconds((long)(tx.blocktime * 1000)).ToLocalTime();
 
                         // tx_amount
                         decimal tx_amount = 0;

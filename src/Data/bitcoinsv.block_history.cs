@@ -20,11 +20,11 @@ namespace CoinTracker.Data
 
             // Fractional spans round up, so 1.5 days queries two dates; zero or negative spans
             // skip all requests and return an empty list.
-            double days_from_to_now = (dt_to - dt_from).TotalDays;
-            if (days_from_to_now > 0)
+            double days_from_to = (dt_to - dt_from).TotalDays;
+            if (days_from_to > 0)
             {
-                int days_to_from = (int)Math.Ceiling(days_from_to_now);
-                for (int day = 0; day < days_to_from; day++)
+                int day_count = (int)Math.Ceiling(days_from_to);
+                for (int day = 0; day < day_count; day++)
                 {
                     // Walks backward from dt_to, so dt_from's own date is never queried: 1 Jan to
                     // 3 Jan queries 3 Jan and 2 Jan.
