@@ -28,13 +28,13 @@ namespace CoinTracker.Data
         {
             // The parameter is expected to be a LangMenuItem; any other object gives null and
             // fails on the next line.
-            var PS = parameter as LangMenuItem;
+            var item = parameter as LangMenuItem;
 
             // Stores only the language name in the settings; the displayed strings are not
             // reloaded here, so the user is told the change instead.
-            App.RegSettings["langFile"] = PS.Name;
+            App.RegSettings["langFile"] = item.Name;
             
-            MessageBox.Show(String.Format(App.Lang["LangChanged"], PS.DisplayName), App.Lang["AppName"], MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBox.Show(String.Format(App.Lang["LangChanged"], item.DisplayName), App.Lang["AppName"], MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
     }
 }
